@@ -73,8 +73,8 @@ namespace Interface_Actualiza_Datos
 
             log.Add("***********");
             log.Add("Inicio de Proceso Interface_Actualiza_Datos");
-            // Both connections are opened once only to fail early; only MySqlException is caught,
-            // so a SQL Server login failure escapes Main unlogged.
+            // Both connections are opened once only to fail early; a failure of either is logged
+            // and ends the run.
             try
             {   
                 using (Mcon = new MySqlConnection(cadenaMySql))
@@ -92,6 +92,11 @@ namespace Interface_Actualiza_Datos
             catch (MySqlException MSqle)
             {
                 log.Add("Error " + MSqle.Source + ", Descripción " + MSqle.Message);
+                return;
+            }
+            catch (SqlException Sqle)
+            {
+                log.Add("Error " + Sqle.Source + ", Descripción " + Sqle.Message);
                 return;
             }
 
@@ -173,7 +178,7 @@ namespace Interface_Actualiza_Datos
                                 log.Add(editorial2);
                                 string licencias2 = dr.GetString(6);
                                 log.Add(licencias2);
-                                string paginas2 = dr.GetString(7);
+                                string paginas2 = dr.GetValue(7).ToString();
                                 log.Add(paginas2.ToString());
                                 string largoaltoancho2 = dr.GetString(8);
                                 log.Add(largoaltoancho2);
