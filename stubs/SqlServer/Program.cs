@@ -17,23 +17,23 @@ namespace SqlServerStandIn
     class Program
     {
         const int MaxPacket = 4096;
+        const string MariaDb = "server=localhost; port=3306";
         static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
 
         static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 1433;
-            string mysql = args.Length > 1 ? args[1] : "server=localhost; port=3306";
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:" + port);
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                Task.Run(() => Serve(client, mysql));
+                Task.Run(() => Serve(client));
             }
         }
 
-        static void Serve(TcpClient client, string mysql)
+        static void Serve(TcpClient client)
         {
             MySqlConnection con = null;
             try
@@ -48,7 +48,7 @@ namespace SqlServerStandIn
                         if (type == 0x12)
                             Send(stream, PreLoginAnswer());
                         else if (type == 0x10)
-                            Send(stream, Login(message, mysql, ref con));
+                            Send(stream, Login(message, ref con));
                         else if (type == 0x01 && con != null)
                             Send(stream, Batch(message, con));
                         else
@@ -110,7 +110,7 @@ namespace SqlServerStandIn
             return new byte[] { 0x00, 0, 11, 0, 6, 0x01, 0, 17, 0, 1, 0xFF, 16, 0, 0x07, 0xD0, 0, 0, 0x02 };
         }
 
-        static byte[] Login(byte[] login, string mysql, ref MySqlConnection con)
+        static byte[] Login(byte[] login, ref MySqlConnection con)
         {
             string user = LoginString(login, 40, false);
             string database = LoginString(login, 68, false);
@@ -118,7 +118,7 @@ namespace SqlServerStandIn
             BinaryWriter w = new BinaryWriter(answer);
             try
             {
-                con = new MySqlConnection(new MySqlConnectionStringBuilder(mysql) { UserID = user, Password = LoginString(login, 44, true), Database = database }.ConnectionString);
+                con = new MySqlConnection(new MySqlConnectionStringBuilder(MariaDb) { UserID = user, Password = LoginString(login, 44, true), Database = database }.ConnectionString);
                 con.Open();
             }
             catch (MySqlException e)
