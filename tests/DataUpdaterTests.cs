@@ -19,8 +19,10 @@ namespace Interface_Actualiza_Datos.Tests
         static readonly string Bin = AppContext.BaseDirectory;
         static readonly XDocument Shipped = XDocument.Load(Path.Combine(Bin, "App.shipped.config"));
 
-        static string Setting(string key) =>
-            Shipped.Descendants("add").Single(e => (string)e.Attribute("key") == key).Attribute("value").Value;
+        static XElement Entry(XDocument config, string key) =>
+            config.Descendants("add").Single(e => (string)e.Attribute("key") == key);
+
+        static string Setting(string key) => Entry(Shipped, key).Attribute("value").Value;
 
         static readonly string ShopDb = "server=localhost; uid=" + Setting("UsuarioM") + "; pwd=" + Setting("ContraseniaM") +
             "; database=" + Setting("CatalogoM") + "; port=" + Setting("PuertoM");
@@ -43,7 +45,7 @@ namespace Interface_Actualiza_Datos.Tests
             string logPath = Path.Combine(Path.GetTempPath(), "actualiza_" + Guid.NewGuid().ToString("N"));
             XDocument config = new XDocument(Shipped);
             foreach (var (key, value) in changes.Append(("logPath", logPath)))
-                config.Descendants("add").Single(e => (string)e.Attribute("key") == key).SetAttributeValue("value", value);
+                Entry(config, key).SetAttributeValue("value", value);
             config.Save(Path.Combine(Bin, "Interface_Actualiza_Datos.dll.config"));
 
             var start = new ProcessStartInfo("dotnet", "Interface_Actualiza_Datos.dll") { WorkingDirectory = Bin, RedirectStandardError = true };
