@@ -43,8 +43,7 @@ namespace Interface_Actualiza_Datos
             SqlConnection         Scon;
             string cadenaBDsql, cadenaMySql, Qry;
 
-            // The working arrays hold at most 3000 rows; the staging read indexes them without a
-            // bound check, so a 3001st row throws IndexOutOfRangeException.
+            // The working arrays start at 3000 rows; the staging read doubles them when they are full.
             string[] sku = new string[3000];
             string[] formato = new string[3000];
             string[] ultimocambiof = new string[3000];
@@ -263,6 +262,23 @@ namespace Interface_Actualiza_Datos
                     {
                         while (dr.Read())
                         {
+                            if (i == sku.Length)
+                            {
+                                Array.Resize(ref sku, i * 2);
+                                Array.Resize(ref formato, i * 2);
+                                Array.Resize(ref ultimocambiof, i * 2);
+                                Array.Resize(ref editorial, i * 2);
+                                Array.Resize(ref licencias, i * 2);
+                                Array.Resize(ref paginas, i * 2);
+                                Array.Resize(ref largo, i * 2);
+                                Array.Resize(ref alto, i * 2);
+                                Array.Resize(ref ancho, i * 2);
+                                Array.Resize(ref peso, i * 2);
+                                Array.Resize(ref preciolista, i * 2);
+                                Array.Resize(ref descripcion, i * 2);
+                                Array.Resize(ref product_id, i * 2);
+                                Array.Resize(ref diferenciadias, i * 2);
+                            }
                             // tomar los datos del registro e insertarlo en arrays 
                             sku[i] = dr.GetString(0);
                             formato[i] = dr.GetString(2);

@@ -106,6 +106,20 @@ namespace Interface_Actualiza_Datos.Tests
         }
 
         [Fact]
+        public void ErpSyncUpdatesProductsWhenMoreThan3000ItemsAreStaged()
+        {
+            Query(ShopDb, Shop);
+            Erp("('A1', 'Cien poemas', 'Ana', 'Rustica', '2023-01-10', '2024-09-15', 'Sur', 'L1', '21x14x2.5', 0.35, 249.5, 1)");
+            Query(ErpDb, "insert into Art select concat('B', seq), 'Libro', NULL, 'Rustica', '2023-01-10', '2024-09-15', 'Sur', NULL, '1x2x3', 1, 10, 1 from seq_1_to_3000");
+
+            string log = Run();
+
+            Assert.Contains("3001 registo(s) consultados", log);
+            Assert.StartsWith("2024-09-15 00:00:00|2024-09-15 00:00:00|249.5000|249.5000|", Product(1));
+            Assert.EndsWith("Fin de Proceso" + Environment.NewLine, log);
+        }
+
+        [Fact]
         public void ListaStagesAndUpdatesOnlyTheListedItems()
         {
             Query(ShopDb, Shop);
