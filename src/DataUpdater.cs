@@ -178,7 +178,7 @@ namespace Interface_Actualiza_Datos
                                 string licencias2 = dr.GetString(6);
                                 log.Add(licencias2);
                                 string paginas2 = dr.GetValue(7).ToString();
-                                log.Add(paginas2.ToString());
+                                log.Add(paginas2);
                                 string largoaltoancho2 = dr.GetString(8);
                                 log.Add(largoaltoancho2);
                                 // peso and preciolista are parsed from their string form with the
@@ -189,7 +189,7 @@ namespace Interface_Actualiza_Datos
                                 decimal preciolista2 = decimal.Parse(dr.GetValue(10).ToString());
                                 log.Add(preciolista2.ToString());
                                 string descripcion2 = dr.GetString(11);
-                                log.Add(descripcion2.ToString());
+                                log.Add(descripcion2);
 
 
                                // Recuperar dimensiones de Alto, Ancho, Largo del campo LxAxA de Intelisis
@@ -373,9 +373,9 @@ namespace Interface_Actualiza_Datos
                     Actualiza_post_meta(product_id[n], "_width", ancho[n].ToString(), log, cadenaMySql);
                     Actualiza_post_meta(product_id[n], "_height", alto[n].ToString(), log, cadenaMySql);
                     Actualiza_post_meta(product_id[n], "_price", preciolista[n].ToString(), log, cadenaMySql);
-                    Actualiza_post_meta(product_id[n], "paginas", paginas[n].ToString(), log, cadenaMySql);
-                    Actualiza_post_meta(product_id[n], "formato", formato[n].ToString(), log, cadenaMySql);
-                    Actualiza_post_meta(product_id[n], "editorial", editorial[n].ToString(), log, cadenaMySql);
+                    Actualiza_post_meta(product_id[n], "paginas", paginas[n], log, cadenaMySql);
+                    Actualiza_post_meta(product_id[n], "formato", formato[n], log, cadenaMySql);
+                    Actualiza_post_meta(product_id[n], "editorial", editorial[n], log, cadenaMySql);
                     // k counts items attempted; failures inside the update helpers are logged but
                     // still counted.
                     k++;
