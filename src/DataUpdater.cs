@@ -62,7 +62,7 @@ namespace Interface_Actualiza_Datos
             decimal[] alto= new decimal[3000];
             decimal[] ancho= new decimal[3000];
 
-            decimal a, b, c;
+            decimal largo2, alto2, ancho2;
             string Qry1;
             int i;
 
@@ -195,12 +195,12 @@ namespace Interface_Actualiza_Datos
                                // Recuperar dimensiones de Alto, Ancho, Largo del campo LxAxA de Intelisis
                                 string[] Dimensiones = largoaltoancho2.Split('X', 'x');
 
-                                a = decimal.Parse(Dimensiones[0]);
-                                log.Add(a.ToString());
-                                b = decimal.Parse(Dimensiones[1]);
-                                log.Add(b.ToString());
-                                c = decimal.Parse(Dimensiones[2]);
-                                log.Add(c.ToString());
+                                largo2 = decimal.Parse(Dimensiones[0]);
+                                log.Add(largo2.ToString());
+                                alto2 = decimal.Parse(Dimensiones[1]);
+                                log.Add(alto2.ToString());
+                                ancho2 = decimal.Parse(Dimensiones[2]);
+                                log.Add(ancho2.ToString());
 
 
                                 Qry1 = " INSERT INTO `actualiza_datos`(`sku`,`autor`,`formato`,`altaf`,`ultimocambiof`,`editorial`,  `licencias`,`paginas`,`largo`,`alto`,`ancho`,`peso`,`preciolista`,`descripcion`) VALUES(@sku,@autor,@formato,@altaf,@ultimocambiof,@editorial,@licencias,@paginas,@largo,@alto,@ancho,@peso,@preciolista,@descripcion) ";
@@ -220,9 +220,9 @@ namespace Interface_Actualiza_Datos
                                         command2.Parameters.AddWithValue("@editorial", editorial2);
                                         command2.Parameters.AddWithValue("@licencias", licencias2);
                                         command2.Parameters.AddWithValue("@paginas", paginas2);
-                                        command2.Parameters.AddWithValue("@largo", a);
-                                        command2.Parameters.AddWithValue("@alto", b);
-                                        command2.Parameters.AddWithValue("@ancho", c);
+                                        command2.Parameters.AddWithValue("@largo", largo2);
+                                        command2.Parameters.AddWithValue("@alto", alto2);
+                                        command2.Parameters.AddWithValue("@ancho", ancho2);
                                         command2.Parameters.AddWithValue("@peso", peso2);
                                         command2.Parameters.AddWithValue("@preciolista", preciolista2);
                                         command2.Parameters.AddWithValue("@descripcion", descripcion2);
