@@ -414,9 +414,9 @@ namespace Interface_Actualiza_Datos
                     }
                 }
             }
-            catch (Exception MySqle)
+            catch (Exception ex)
             {
-                log.Add("Error al actualizar wp_posts " + MySqle.Message);
+                log.Add("Error al actualizar wp_posts " + ex.Message);
                 error = 0;
             }
 
@@ -451,9 +451,9 @@ namespace Interface_Actualiza_Datos
                     }
                 }
             }
-            catch (Exception MySqle)
+            catch (Exception ex)
             {
-                log.Add("Error al actualizar wp_wc_product_meta_lookup " + MySqle.Message);
+                log.Add("Error al actualizar wp_wc_product_meta_lookup " + ex.Message);
                 error = 0;
             }
             log.Add(Qry);
@@ -490,9 +490,9 @@ namespace Interface_Actualiza_Datos
                     }
                 }
             }
-            catch (Exception MySqle)
+            catch (Exception ex)
             {
-                log.Add("Error al actualizar post_meta " + MySqle.Message);
+                log.Add("Error al actualizar post_meta " + ex.Message);
                 error = 0;
             }
 
