@@ -25,10 +25,9 @@ namespace Interface_Actualiza_Datos
             CreateDirectory();
 
             string path = GetNameFile();
-            string LogMessage = "";
 
             /// Add message to file
-            LogMessage += DateTime.Now.ToString() + " - " + sLog + Environment.NewLine;
+            string LogMessage = DateTime.Now.ToString() + " - " + sLog + Environment.NewLine;
             StreamWriter LogMessageFile = new StreamWriter(Path + "/" + path, true);
             LogMessageFile.Write(LogMessage);
             LogMessageFile.Close();
@@ -38,8 +37,7 @@ namespace Interface_Actualiza_Datos
         {
             // Month and day are not zero-padded, so 5 March 2024 gives
             // log_ActualizaDatos_2024_3_5.txt.
-            string path = "log_ActualizaDatos_" + DateTime.Now.Year.ToString() + "_" + DateTime.Now.Month.ToString() + "_" + DateTime.Now.Day.ToString() + ".txt";
-            return path;
+            return "log_ActualizaDatos_" + DateTime.Now.Year.ToString() + "_" + DateTime.Now.Month.ToString() + "_" + DateTime.Now.Day.ToString() + ".txt";
         }
 
         private void CreateDirectory()
